@@ -40,6 +40,7 @@ namespace OSCPoint
             if (Properties.Settings.Default.enableActions == false && action != "/actions/enable")
             {
                 Logger.Debug("Enable actions is false - aborting action");
+                return;
             }
 
             switch (action)

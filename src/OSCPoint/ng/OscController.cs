@@ -28,12 +28,15 @@ namespace OSCPoint
         }
 
 
+        // the timer sends and clears the list while actions and events add to it: one at a time
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public static void AddToBundle(OscMessage message)
         {
             OscMessageList.RemoveAll(x => x.Address == message.Address);
             OscMessageList.Add(message);
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private static void SendOscBundle(Object source, ElapsedEventArgs e)
         {
             if (!Properties.Settings.Default.enableFeedbacks)

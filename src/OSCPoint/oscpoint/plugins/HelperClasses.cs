@@ -22,4 +22,9 @@ namespace OSCPoint
         public Shape MediaShape;
         public MediaFormat MediaFormat;
     }
+
+    public class PresentationData
+    {
+        public string state = "edit";
+    }
 }

@@ -30,6 +30,8 @@ namespace OSCPoint
             MediaFeedbackTimer.Enabled = true;
         }
 
+        // the timer reads the media info while a slide change sets it: one at a time
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public static void SetMediaInfo(Slide Sld)
         {
             Boolean hasMedia = false;
@@ -74,6 +76,7 @@ namespace OSCPoint
 
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private static void SendMediaFeedback(Object source, ElapsedEventArgs e)
         {
             if (CurrentMediaInfo.HasMedia == false)
@@ -156,7 +159,7 @@ namespace OSCPoint
 
             if (mediaState != "playing")
             {
-                Logger.Debug("Media feedback: " + mediaState + " @ " + mediaPosition + "/" + Globals.ThisAddIn.slideshowData.mediaDuration);
+                Logger.Debug("Media feedback: " + mediaState + " @ " + mediaPosition + "/" + CurrentMediaInfo.MediaDuration);
             }
 
             if (sendMediaUpdates | ForceMessage)

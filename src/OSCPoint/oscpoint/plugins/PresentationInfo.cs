@@ -15,4 +15,13 @@ namespace OSCPoint
         public List<SectionInfo> sections;
 
     }
+
+    class SectionInfo
+    {
+        public string id;
+        public string name;
+        public int firstSlide;
+        public int lastSlide;
+        public int slideCount;
+    }
 }
