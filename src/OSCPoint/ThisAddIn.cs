@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using Microsoft.Office.Core;
@@ -42,28 +43,23 @@ namespace OSCPoint
 
         private void Application_AfterPresentationOpen(Presentation Pres)
         {
-            EventFeedbacks.Send("presentation_open", Pres.Name, Encoding.UTF8.GetBytes(Pres.Name));
-            UpdateStateFeedbacks();
+            SendPresentationEvent("presentation_open", Pres.Name);
         }
 
         private void Application_PresentationClose(Presentation Pres)
         {
-            EventFeedbacks.Send("presentation_close", Pres.Name, Encoding.UTF8.GetBytes(Pres.Name));
-            UpdateStateFeedbacks();
+            SendPresentationEvent("presentation_close", Pres.Name);
         }
 
         private void Application_WindowActivate(Presentation Pres, DocumentWindow Wn)
         {
-            EventFeedbacks.Send("window_activate", Pres.Name, Encoding.UTF8.GetBytes(Pres.Name));
-            UpdateStateFeedbacks();
+            SendPresentationEvent("window_activate", Pres.Name);
         }
 
         private void Application_SlideShowBegin(SlideShowWindow Wn)
         {
             presentationData.state = "running";
-            string name = Wn.Presentation.Name;
-            EventFeedbacks.Send("slideshow_begin", name, Encoding.UTF8.GetBytes(name), Wn.View.Slide.SlideNumber);
-            UpdateStateFeedbacks();
+            SendPresentationEvent("slideshow_begin", Wn.Presentation.Name, Wn.View.Slide.SlideNumber);
         }
 
         private void Application_SlideShowNextSlide(SlideShowWindow Wn)
@@ -78,12 +74,13 @@ namespace OSCPoint
         private void Application_SlideShowEnd(Presentation Pres)
         {
             presentationData.state = "edit";
-            EventFeedbacks.Send("slideshow_end", Pres.Name, Encoding.UTF8.GetBytes(Pres.Name));
-            UpdateStateFeedbacks();
+            SendPresentationEvent("slideshow_end", Pres.Name);
         }
 
-        private static void UpdateStateFeedbacks()
+        // the event with the presentation's name as a string and as UTF-8 bytes, then the state feedbacks
+        private static void SendPresentationEvent(string eventName, string name, params object[] args)
         {
+            EventFeedbacks.Send(new object[] { eventName, name, Encoding.UTF8.GetBytes(name) }.Concat(args).ToArray());
             StateFeedbacks.UpdatePresentationsFeedback();
             StateFeedbacks.UpdatePresentationFeedback();
             StateFeedbacks.UpdateV1Feedbacks();

@@ -18,8 +18,7 @@ namespace Microsoft.Office.Interop.PowerPoint
         ppSlideShowRunning = 1,
         ppSlideShowPaused = 2,
         ppSlideShowBlackScreen = 3,
-        ppSlideShowWhiteScreen = 4,
-        ppSlideShowDone = 5
+        ppSlideShowWhiteScreen = 4
     }
 
     public enum PpPlayerState
