@@ -38,10 +38,15 @@ namespace OSCPoint.Tests
             addIn.WaitFor("/oscpoint/v2/files/activefolder/fullpath", folder);
             addIn.WaitFor("/oscpoint/v2/files", "[]");
             Assert.Equal(@"\Decks\", new Properties.Settings().path);
+            addIn.Send("/oscpoint/files/setpath", @"..\Outside");
+            addIn.Sync();
+            Assert.Equal(@"\Decks\", new Properties.Settings().path);
+            Assert.False(Directory.Exists(folder + @"..\..\Outside"));
 
             // Process.Start hands a document to the Windows shell, which this machine lacks: this one runs and writes down its path
-            File.WriteAllText(folder + "Talk.pptx", "#!/bin/sh\necho \"$0\" > " + opened + "\n");
-            Process.Start("chmod", "+x " + Path.GetFullPath(folder + "Talk.pptx")).WaitForExit();
+            File.WriteAllText(folder + "Talk.pptx", "#!/bin/sh\necho \"$0\" >> " + opened + "\n");
+            File.Copy(folder + "Talk.pptx", folder + @"..\Outside.pptx", true);
+            Process.Start("chmod", "+x " + Path.GetFullPath(folder + "Talk.pptx") + " " + Path.GetFullPath(folder + @"..\Outside.pptx")).WaitForExit();
             File.WriteAllText(folder + "~$Talk.pptx", "");
             File.WriteAllText(folder + "Notes.txt", "");
             addIn.Send("/oscpoint/files/list");
@@ -51,6 +56,7 @@ namespace OSCPoint.Tests
 
             addIn.Send("/oscpoint/files/open", "Notes.txt");
             addIn.Send("/oscpoint/files/open", "Missing.pptx");
+            addIn.Send("/oscpoint/files/open", @"..\Outside.pptx");
             addIn.Sync();
             Properties.Settings.Default.enableFileAccess = false;
             addIn.Send("/oscpoint/files/open", "Talk.pptx");

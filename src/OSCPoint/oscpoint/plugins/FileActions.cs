@@ -32,6 +32,11 @@ namespace OSCPoint
                 Logger.Debug("File not found: " + fullPath);
                 return;
             }
+            if (!Path.GetFullPath(fullPath).StartsWith(Path.GetFullPath(GetFullPath())))
+            {
+                Logger.Debug("File not in the files folder: " + fullPath);
+                return;
+            }
             if (!name.EndsWith(".ppt") && !name.EndsWith(".pptx"))
             {
                 Logger.Debug("File not a PowerPoint file: " + fullPath);
@@ -109,6 +114,12 @@ namespace OSCPoint
             path = string.Join("", path.Split(Path.GetInvalidPathChars()));
             path = @"\" + path;
             path += @"\";
+            string userProfile = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            if (!Path.GetFullPath(userProfile + path).StartsWith(Path.GetFullPath(userProfile + @"\")))
+            {
+                Logger.Debug("Path not in the user profile: " + path);
+                return;
+            }
             Logger.Debug("Setting path: " + path);
             Properties.Settings.Default.path = path;
             Properties.Settings.Default.Save();
