@@ -198,9 +198,9 @@ namespace OSCPoint
 
                     Logger.Debug("Goto last slide triggered by OSC");
 
-                    int slideC = app.ActivePresentation.Slides.Count;
+                    int lastSlide = app.ActivePresentation.Slides.Count;
 
-                    app.SlideShowWindows[1].View.GotoSlide(slideC, Microsoft.Office.Core.MsoTriState.msoTrue);
+                    app.SlideShowWindows[1].View.GotoSlide(lastSlide, Microsoft.Office.Core.MsoTriState.msoTrue);
  
                     break;
 
@@ -259,13 +259,13 @@ namespace OSCPoint
                         return;
                     }
 
-                    int c = app.ActivePresentation.Slides.Count;
+                    int totalSlides = app.ActivePresentation.Slides.Count;
 
-                    int il = _sanitiseSlideNumber((int)msg.Arguments[0], c);
+                    int slideNumber = _sanitiseSlideNumber((int)msg.Arguments[0], totalSlides);
 
-                    Logger.Debug("Hiding slide " + il.ToString());
+                    Logger.Debug("Hiding slide " + slideNumber.ToString());
 
-                    activePresentation.Slides[il].SlideShowTransition.Hidden = Microsoft.Office.Core.MsoTriState.msoTrue;
+                    activePresentation.Slides[slideNumber].SlideShowTransition.Hidden = Microsoft.Office.Core.MsoTriState.msoTrue;
 
                     break;
 
@@ -281,13 +281,13 @@ namespace OSCPoint
                         return;
                     }
 
-                    c = app.ActivePresentation.Slides.Count;
+                    totalSlides = app.ActivePresentation.Slides.Count;
 
-                    il = _sanitiseSlideNumber((int)msg.Arguments[0], c);
+                    slideNumber = _sanitiseSlideNumber((int)msg.Arguments[0], totalSlides);
 
-                    Logger.Debug("Unhiding slide " + il.ToString());
+                    Logger.Debug("Unhiding slide " + slideNumber.ToString());
 
-                    activePresentation.Slides[il].SlideShowTransition.Hidden = Microsoft.Office.Core.MsoTriState.msoFalse;
+                    activePresentation.Slides[slideNumber].SlideShowTransition.Hidden = Microsoft.Office.Core.MsoTriState.msoFalse;
 
                     break;
 
@@ -428,8 +428,8 @@ namespace OSCPoint
                     }
                     else
                     {
-                        Int32.TryParse(msg.Arguments[0].ToString(), out int white);
-                        if (white == 0)
+                        Int32.TryParse(msg.Arguments[0].ToString(), out int black);
+                        if (black == 0)
                         {
                             nextState = PpSlideShowState.ppSlideShowRunning;
                         }
