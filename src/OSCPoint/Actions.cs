@@ -9,8 +9,6 @@ namespace OSCPoint
     {
         public static readonly NLog.Logger Logger = NLog.LogManager.GetCurrentClassLogger();
 
-        public static OSCPoint.Utf8Helper Utf8Helper = new OSCPoint.Utf8Helper();
-
         static int _sanitiseSlideNumber(int slideNumber, int totalSlides)
         {
             int sanitised = Math.Max(1, slideNumber);

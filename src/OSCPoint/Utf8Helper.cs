@@ -22,7 +22,7 @@ namespace OSCPoint
             if (Argument is byte[])
             {
                 byte[] byteArray = (byte[])Argument;
-                stringArg = Encoding.UTF8.GetString((byte[])Argument);
+                stringArg = Encoding.UTF8.GetString(byteArray);
                 Logger.Debug("OSC argument is a BLOB - converting to UTF-8 string: " + stringArg);
             }
 
